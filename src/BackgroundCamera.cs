@@ -100,7 +100,7 @@ public class BackgroundCamera
         _ContentRotate90 = ContentRotate90;
         float[] matrix = new float[16];
         //投影矩阵更新
-        ZalraVikPlugin.zalravikGetProjectMatrix(matrix);
+        HiARPlugin.hiarGetProjectMatrix(matrix);
 
         float screenWidth = Screen.width;
         float screenHeight = Screen.height;
@@ -160,13 +160,13 @@ public class BackgroundCamera
         if (ContentRotate90)
         {
             _cameraProjectionMatrix = Matrix4x4.TRS(Vector3.zero, Quaternion.AngleAxis(90, Vector3.back), Vector3.one) * _cameraProjectionMatrix;
-            if (ZalraVikEngine.ContentFlipH) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(1, -1, 1)) * _cameraProjectionMatrix;
-            if (ZalraVikEngine.ContentFlipV) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(-1, 1, 1)) * _cameraProjectionMatrix;
+            if (HiAREngine.ContentFlipH) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(1, -1, 1)) * _cameraProjectionMatrix;
+            if (HiAREngine.ContentFlipV) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(-1, 1, 1)) * _cameraProjectionMatrix;
         }
         else
         {
-            if (ZalraVikEngine.ContentFlipH) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(-1, 1, 1)) * _cameraProjectionMatrix;
-            if (ZalraVikEngine.ContentFlipV) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(1, -1, 1)) * _cameraProjectionMatrix;
+            if (HiAREngine.ContentFlipH) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(-1, 1, 1)) * _cameraProjectionMatrix;
+            if (HiAREngine.ContentFlipV) _cameraProjectionMatrix = Matrix4x4.Scale(new Vector3(1, -1, 1)) * _cameraProjectionMatrix;
         }
         projectMatrix = _cameraProjectionMatrix;
         //相机背景更新
@@ -191,7 +191,7 @@ public class BackgroundCamera
         {
             if (_cameraColor32Array != null)
             {
-                bool frame = ZalraVikPlugin.zalravikUpdateFrame32(_cameraColor32Array);
+                bool frame = HiARPlugin.hiarUpdateFrame32(_cameraColor32Array);
                 if (frame)
                 {
                     _cameraTexture.SetPixels32(_cameraColor32Array);
@@ -219,7 +219,7 @@ public class BackgroundCamera
         // camera's near 0 and far 1.
         gameObject.transform.position = new Vector3(1000, 1000, 1000);
         if (gameObject == null) { vbc32a = null; vbt = null; vbm = null; return null; }
-        // Layer 30 is rendered only by the background camera, and ZalraVikCamera removes it from
+        // Layer 30 is rendered only by the background camera, and HiARCamera removes it from
         // the 3D camera.
         gameObject.layer = backgroundLayer;
 
@@ -262,7 +262,7 @@ public class BackgroundCamera
         MeshFilter mf = gameObject.AddComponent<MeshFilter>();
         // ContentFlipV off gives flipY true. On the unrotated quad this puts the first row of the
         // colour array at the top of the screen.
-        mf.mesh = newCameraMesh(ZalraVikEngine.ContentFlipH, !ZalraVikEngine.ContentFlipV, p2wInt, p2hInt);
+        mf.mesh = newCameraMesh(HiAREngine.ContentFlipH, !HiAREngine.ContentFlipV, p2wInt, p2hInt);
         MeshRenderer mr = gameObject.AddComponent<MeshRenderer>();
         mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         mr.receiveShadows = false;
@@ -344,7 +344,7 @@ public class BackgroundCamera
         float screenHeight = Screen.height;
         // Reads the engine flag, not the value passed to initRender, so the two must agree or the
         // crop will not match the projection.
-        if (ZalraVikEngine.ContentRotate90)
+        if (HiAREngine.ContentRotate90)
         {
             screenWidth = Screen.height;
             screenHeight = Screen.width;
@@ -381,7 +381,7 @@ public class BackgroundCamera
         // becomes 0.25..0.75. This works for either sign of the span, so flipped UVs are handled
         // too.
         if (useSpliteScreen && spliteFullScreen) {
-            if (ZalraVikEngine.ContentRotate90)
+            if (HiAREngine.ContentRotate90)
             {
 
                 var center = (tempTop - tempBottom);
@@ -437,7 +437,7 @@ public class BackgroundCamera
     /// 获取摄像头配置。
     /// </summary>
     /// <returns>摄像头配置信息。</returns>
-    public string getCameraConfig(ZalraVikEngine.DeviceDirection CameraDirection, ZalraVikEngine.DeviceMode CameraMode)
+    public string getCameraConfig(HiAREngine.DeviceDirection CameraDirection, HiAREngine.DeviceMode CameraMode)
     {
         // The iOS case also rewrites cameraConfigiOS. Platforms not listed get an empty string.
         string cameraConfig;
@@ -469,21 +469,21 @@ public class BackgroundCamera
     /// </summary>
     /// <param name="CameraDirection">摄像头方向，前摄像头或后摄像头。</param>
     /// <param name="CameraMode">摄像头模式，优质识别、极速识别、均衡模式。</param>
-    void setiOSCameraOption(ZalraVikEngine.DeviceDirection CameraDirection, ZalraVikEngine.DeviceMode CameraMode)
+    void setiOSCameraOption(HiAREngine.DeviceDirection CameraDirection, HiAREngine.DeviceMode CameraMode)
     {
         // Rebuilt from scratch on each call, so the front-camera option is never appended twice.
         // Modes other than quality and speed keep 480p.
         cameraConfigiOS = "-preset=480p";
-        if (CameraMode == ZalraVikEngine.DeviceMode.MODE_OPTIMIZE_QUALITY)
+        if (CameraMode == HiAREngine.DeviceMode.MODE_OPTIMIZE_QUALITY)
         {
             cameraConfigiOS = "-preset=high";
         }
-        else if (CameraMode == ZalraVikEngine.DeviceMode.MODE_OPTIMIZE_SPEED)
+        else if (CameraMode == HiAREngine.DeviceMode.MODE_OPTIMIZE_SPEED)
         {
             cameraConfigiOS = "-preset=medium";
         }
         //前置摄像头
-        if (CameraDirection == ZalraVikEngine.DeviceDirection.CAMERA_FRONT)
+        if (CameraDirection == HiAREngine.DeviceDirection.CAMERA_FRONT)
         {
             cameraConfigiOS += "  -position=front";
         }
@@ -504,13 +504,13 @@ public class BackgroundCamera
     /// </summary>
     /// <param name="CameraDirection">摄像头方向</param>
     /// <param name="CameraMode">工作模式</param>
-    public void openAndroidCamera(ZalraVikEngine.DeviceDirection CameraDirection, ZalraVikEngine.DeviceMode CameraMode)
+    public void openAndroidCamera(HiAREngine.DeviceDirection CameraDirection, HiAREngine.DeviceMode CameraMode)
     {
         LogUtil.LogError("openAndroidCamera1");
         if (!isAndroidCameraOpen)
         {
             LogUtil.LogError("openAndroidCamera");
-            int cameraFacing = (CameraDirection == ZalraVikEngine.DeviceDirection.CAMERA_FRONT) ? 1 : 0;
+            int cameraFacing = (CameraDirection == HiAREngine.DeviceDirection.CAMERA_FRONT) ? 1 : 0;
             NativeAndroidPlugin.openCamera(cameraFacing);
             int cameraMode = (int)CameraMode;
             NativeAndroidPlugin.startPreview(cameraMode);
@@ -537,7 +537,7 @@ public class BackgroundCamera
     /// <param name="CameraDirection">摄像头方向，前摄像头或后摄像头。</param>
     /// <param name="CameraMode">摄像头模式，优质识别、极速识别、均衡模式。</param>
     /// <returns>成功返回true，失败返回false。</returns>
-    public bool startBackgroundCamera(ZalraVikEngine.DeviceDirection CameraDirection, ZalraVikEngine.DeviceMode CameraMode)
+    public bool startBackgroundCamera(HiAREngine.DeviceDirection CameraDirection, HiAREngine.DeviceMode CameraMode)
     {
         string cameraConfig = getCameraConfig(CameraDirection, CameraMode);
         // 加载Resources/cameradata目录下相机参数文件
@@ -553,7 +553,7 @@ public class BackgroundCamera
         }
         byte[] cameraParaBytes = textAsset.bytes;
         // 启动背景摄像头
-        return ZalraVikPlugin.zalravikStartBackgroundCamera(cameraConfig, cameraParaBytes, cameraParaBytes.Length, NearPlane, FarPlane);
+        return HiARPlugin.hiarStartBackgroundCamera(cameraConfig, cameraParaBytes, cameraParaBytes.Length, NearPlane, FarPlane);
     }
     /// <summary>
     /// 消除相机背景

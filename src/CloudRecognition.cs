@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class CloudRecognition : MonoBehaviour
 {
-    private ZalraVikEngine engine;
+    private HiAREngine engine;
 
     public bool AutoCloudReco
     {
@@ -20,8 +20,8 @@ public class CloudRecognition : MonoBehaviour
         KeyManager.Instance().actionCloud = OnCloudReco;
         RecognizeManager.Instance().start();
 
-        // LateUpdate reads engine, so a ZalraVikEngine must exist in the scene.
-        engine = FindObjectOfType<ZalraVikEngine>();
+        // LateUpdate reads engine, so a HiAREngine must exist in the scene.
+        engine = FindObjectOfType<HiAREngine>();
         KeyManager.Instance().initKeyManager();
     }
 

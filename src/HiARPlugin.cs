@@ -67,11 +67,10 @@ public static class HiARPlugin
             logCallbackGCH = GCHandle.Alloc(logCallback);
         }
 
-        // When lcb is null this passes the previously stored delegate, not null.
         if (Application.platform == RuntimePlatform.IPhonePlayer)
-            NativePluginIM.hiarRegisterLogCallback(logCallback);
+            NativePluginIM.hiarRegisterLogCallback(lcb);
         else
-            NativePluginAW.hiarRegisterLogCallback(logCallback);
+            NativePluginAW.hiarRegisterLogCallback(lcb);
 
         if (lcb == null)
         {

@@ -7,7 +7,7 @@ using UnityEngine;
 /// "__Internal" binds to symbols linked into the iOS app binary, so these calls work only on
 /// iPhone.
 /// </summary>
-public class NativePluginIM
+public static partial class NativePluginIM
 {
     [DllImport("__Internal")]
     public static extern bool hiarInit();

@@ -117,7 +117,7 @@ namespace branerix
                 });
                 // Nothing happens until the queue runs the request. The handler above then
                 // produces the single result.
-                Single<Queue>.instance().Add(request, true);
+                Single<Ripple.Operation.Queue>.instance().Add(request, true);
             }
             else
             {

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using System.Threading;
-using branerix.HiARUnityBridge;
 using System.Timers;
-using SimpleJSON;
 
 namespace branerix {
     /// <summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Configures the 3D content camera to match the camera image's projection.
 /// </summary>
-public class ZalraVikCamera : MonoBehaviour
+public class HiARCamera : MonoBehaviour
 {
     static string LogTag = "ZalraVikCamera ==";
     Camera c;
@@ -38,7 +38,7 @@ public class ZalraVikCamera : MonoBehaviour
     {
         // Exactly one flip mirrors the image and reverses triangle winding, so culling is inverted
         // for this camera's render. OnPostRender must test the same condition to restore it.
-        if (ZalraVikEngine.ContentFlipH && !ZalraVikEngine.ContentFlipV || !ZalraVikEngine.ContentFlipH && ZalraVikEngine.ContentFlipV)
+        if (HiAREngine.ContentFlipH && !HiAREngine.ContentFlipV || !HiAREngine.ContentFlipH && HiAREngine.ContentFlipV)
         {
             GL.invertCulling = true;
         }
@@ -46,7 +46,7 @@ public class ZalraVikCamera : MonoBehaviour
    
     void OnPostRender()
     {
-        if (ZalraVikEngine.ContentFlipH && !ZalraVikEngine.ContentFlipV || !ZalraVikEngine.ContentFlipH && ZalraVikEngine.ContentFlipV)
+        if (HiAREngine.ContentFlipH && !HiAREngine.ContentFlipV || !HiAREngine.ContentFlipH && HiAREngine.ContentFlipV)
         {
             GL.invertCulling = false;
         }
