@@ -1,4 +1,4 @@
-// Ripple.Operation: work done on a background thread whose callbacks run on the thread that updates the queue.
+// Ripple.Operation: work run on a worker thread; its callbacks run from Queue.Update.
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -11,7 +11,7 @@ namespace Ripple.Operation
         readonly List<Entry> running = new List<Entry>();
         Entry current;
 
-        // immediate: start at the next Update; otherwise wait and run one at a time in the order added.
+        // immediate: starts at the next Update; else waits, one at a time, in the order added.
         public void Add(Entry entry, bool immediate)
         {
             lock (sync)

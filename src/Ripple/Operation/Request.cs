@@ -1,4 +1,4 @@
-// Ripple.Operation: an HTTP request (GET, or POST of a form) whose answer is saved to responseFile.
+// Ripple.Operation: HTTP GET, or POST of a form; the answer is saved to responseFile.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -35,7 +35,7 @@ namespace Ripple.Operation
         readonly object sync = new object();
         HttpWebRequest web;
 
-        // multipart: send the form as multipart/form-data (always so when it holds a Data), else url-encoded.
+        // multipart: the form goes as multipart/form-data (always when it holds a Data), else url-encoded.
         public Request(string url, Hashtable form, bool multipart, string method)
         {
             this.url = url;
@@ -76,7 +76,7 @@ namespace Ripple.Operation
                     if (IsCancelled) return;
                     web = request;
                 }
-                // Timed out by an abort: on Mono a request that times out by itself keeps its connection busy.
+                // Timeout by Abort: on Mono a request that times out by itself never frees its connection.
                 timer = new System.Threading.Timer(delegate
                 {
                     timedOut = true;
@@ -152,7 +152,7 @@ namespace Ripple.Operation
                 Write(body, text.ToString());
                 return body.ToArray();
             }
-            string boundary = "----ripple" + Guid.NewGuid().ToString("N");
+            string boundary = "ripple" + Guid.NewGuid().ToString("N");
             type = "multipart/form-data; boundary=" + boundary;
             foreach (DictionaryEntry pair in form)
             {
