@@ -123,8 +123,8 @@ sealed class CloudService : IDisposable
         });
         string line = process.StandardOutput.ReadLine();
         Url = line.Substring(line.IndexOf("http://")).TrimEnd('/');
-        process.OutputDataReceived += (s, e) => { };
-        process.BeginOutputReadLine();
+        StreamReader output = process.StandardOutput;
+        new System.Threading.Thread(() => { try { output.ReadToEnd(); } catch (Exception) { } }) { IsBackground = true }.Start();
         Auth.oauthUrl = Url + "/auth";
     }
 

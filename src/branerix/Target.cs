@@ -216,6 +216,9 @@ namespace branerix
 
 				if (PlayFullScreen) {
 
+					//left hand to right hand
+					Matrix4x4 rhMatrix = Matrix4x4.Scale (Vector3.one*UnityPixelRatio);
+
 					// Full-screen mode ignores the tracked pose and builds a fixed pose in front
 					// of the camera.
 					float[] pose = setIdentifyPose (1f);
@@ -223,9 +226,6 @@ namespace branerix
 					Matrix4x4 m = MathFunctions.MatrixFromFloatArray (pose);
 
 					transformationMatrix = MathFunctions.LHMatrixFromRHMatrix (m);
-
-					//left hand to right hand
-					Matrix4x4 rhMatrix = Matrix4x4.Scale (Vector3.one*UnityPixelRatio);
 
 					Quaternion forward = Quaternion.AngleAxis (270, Vector3.right);
 					Quaternion up = Quaternion.AngleAxis (270, Vector3.forward);

@@ -23,8 +23,8 @@
    0 not visible, -1 unknown target or a type (0 image, 1 face marker) that is not the target's;
    hiarAddTarget a new id >= 0, else -1; hiarUpdateSmallFrame32, hiarAuthEncryption and
    hiarRequestEncryption 0 on success. Failures keep their HiAR_ERROR code for hiarGetErrorType.
-   Frames come bottom row first (as Unity textures hold them); "-flipV" in the camera config gives
-   top row first. Without multi mode at most one target is visible in a frame, with it at most the
+   The desktop camera gives frames bottom row first (as Unity textures hold them), the Android camera
+   (openCamera) top row first; "-flipV" in the camera config flips that order. Without multi mode at most one target is visible in a frame, with it at most the
    image target limit (hiarSetMaxTargetNum type 0). */
 #include <stdarg.h>
 #include <stdbool.h>
@@ -48,7 +48,7 @@ typedef struct {
 } target;
 
 static log_fn g_log;
-static int g_error, g_inited, g_running, g_flipv, g_multi, g_max[2] = { MAX_TARGETS, MAX_TARGETS };
+static int g_error, g_inited, g_running, g_flipv, g_android, g_multi, g_max[2] = { MAX_TARGETS, MAX_TARGETS };
 static int g_w, g_h, g_ntargets, g_next_id;
 static long g_frame;
 static float g_fx, g_fy, g_cx, g_cy, g_near, g_far;
@@ -151,10 +151,10 @@ static void make_picture(void)
         }
 }
 
-/* pixel of output row y (bottom row first unless -flipV) */
+/* pixel of output row y (bottom row first for the desktop camera, top first for Android's; -flipV flips) */
 static const unsigned char *pixel(int x, int y)
 {
-    return g_pic + ((g_flipv ? y : g_h - 1 - y) * g_w + x) * 3;
+    return g_pic + ((g_flipv != g_android ? y : g_h - 1 - y) * g_w + x) * 3;
 }
 
 static int luma(int x, int y)
@@ -547,9 +547,10 @@ API int openCamera(int direction)
     if (env("HIAR_STUB_CAMERA_BUSY") && strcmp(env("HIAR_STUB_CAMERA_BUSY"), "0"))
         return fail(E_DEVICE, "openCamera: camera in use"), 0;
     say("HiAR_Unity: openCamera %s", direction ? "front" : "back");
+    g_android = 1;
     return 1;
 }
 
 API void startPreview(int sizeMode) { say("HiAR_Unity: startPreview mode %d", sizeMode); }
 API void stopPreview(void) { say("HiAR_Unity: stopPreview"); }
-API void closeCamera(void) { say("HiAR_Unity: closeCamera"); }
+API void closeCamera(void) { say("HiAR_Unity: closeCamera"); g_android = 0; }
