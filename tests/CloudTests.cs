@@ -208,6 +208,21 @@ public class CloudTests
         }
     }
 
+    [Fact]
+    public void ARecognitionLeftBusyIsFreedByTheStatusTimer()
+    {
+        RecognizeManager recognize = RecognizeManager.Instance();
+        recognize.start();
+        recognize.updateStatus(CloudRecoStatus.RECOGNIZING);
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        while (recognize.getStatus() != CloudRecoStatus.FREE && clock.ElapsedMilliseconds < 3500)
+            System.Threading.Thread.Sleep(50);
+        CloudRecoStatus status = recognize.getStatus();
+        recognize.stop();
+        Assert.Equal(CloudRecoStatus.FREE, status);
+        Assert.True(clock.ElapsedMilliseconds >= 900);
+    }
+
     /// <summary>
     /// Restarts the camera on a white 640 x 480 picture with this many black squares: 4 features each (44 between
     /// the thresholds 40 and 50), none for a uniform picture.

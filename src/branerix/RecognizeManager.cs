@@ -62,6 +62,7 @@ namespace branerix {
             m_running = true;
 
             setStatus(CloudRecoStatus.FREE);
+            start_sync();
         }
 
         /// <summary>
@@ -70,6 +71,7 @@ namespace branerix {
         public void stop() {
             m_running = false;
             setStatus(CloudRecoStatus.STOP);
+            stop_sync();
         }
 
         public void updateStatus(CloudRecoStatus cloudStatus)
