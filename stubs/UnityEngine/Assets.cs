@@ -182,7 +182,6 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public string error { get { return err; } }
         public byte[] bytes { get { return data ?? new byte[0]; } }
-        public string text { get { return TextAsset.Decode(bytes); } }
 
         public AssetBundle assetBundle
         {

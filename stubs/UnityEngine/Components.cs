@@ -41,13 +41,11 @@ namespace UnityEngine
             if (was != activeInHierarchy) Player.ActiveChanged(this);
         }
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-
-        public Component AddComponent(Type type)
+        public T AddComponent<T>() where T : Component
         {
-            var c = AddRaw(type);
+            var c = AddRaw(typeof(T));
             Player.Refresh(c);
-            return c;
+            return (T)c;
         }
 
         Component AddRaw(Type type)
@@ -208,17 +206,13 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             Player.invokes.Add(new Player.Invocation { owner = this, method = methodName, next = Time.time + time, rate = repeatRate });
         }
-
-        public void CancelInvoke() { Player.invokes.RemoveAll(i => i.owner == (object)this); }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { SolidColor = 2, Depth = 3 }
 
     public sealed class Camera : Behaviour
     {
@@ -226,14 +220,13 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags { get; set; }
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 
         public Rect pixelRect
         {
-            get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
             set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
     }
@@ -243,7 +236,7 @@ namespace UnityEngine
         Material mat;
         bool own;
         public bool enabled { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public ShadowCastingMode shadowCastingMode { get; set; }
         public bool receiveShadows { get; set; } = true;
 
         // Reading material gives this renderer its own copy of the shared one, as Unity does.
@@ -279,15 +272,13 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> props;
 
-        public Material(Shader shader) { this.shader = shader; props = new Dictionary<string, object>(); }
+        public Material(Shader shader) { props = new Dictionary<string, object>(); }
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name + " (Instance)";
             props = new Dictionary<string, object>(source.props);
         }
 
-        public Shader shader { get; set; }
         public Texture mainTexture { get { object t; return props.TryGetValue("_MainTex", out t) ? (Texture)t : null; } set { props["_MainTex"] = value; } }
         public void SetFloat(string name, float value) { props[name] = value; }
         public void SetColor(string name, Color value) { props[name] = value; }

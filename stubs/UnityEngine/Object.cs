@@ -6,7 +6,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -14,8 +14,6 @@ namespace UnityEngine
         int id = ++lastId;
         string m_name = "";
         internal bool destroyed, dying;
-
-        public Object() { }
 
         public string name
         {
@@ -35,7 +33,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && IsNull(this); }
         public override int GetHashCode() { return id; }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public static void Destroy(Object obj) { Player.Destroy(obj, false); }
         public static void DestroyImmediate(Object obj) { Player.Destroy(obj, true); }
@@ -118,7 +115,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1 }
+    public enum ShadowCastingMode { Off = 0 }
 }
 
 namespace AOT

@@ -43,7 +43,7 @@ typedef struct { float r, g, b, a; } color;
 typedef struct {
     int id, kind, visible;
     char cfg[1024];
-    float width, height, pose[16], optf[MAX_OPTIONS];
+    float width, height, pose[16];
     bool optb[MAX_OPTIONS];
 } target;
 
@@ -405,7 +405,6 @@ API int hiarAddTarget(const char *cfg)
     } else {
         return fail(E_INVALID_COMMAND, "hiarAddTarget: target is neither nft;<path> nor fm;<id>"), -1;
     }
-    for (int i = 0; i < MAX_OPTIONS; i++) t.optf[i] = 1;
     t.id = g_next_id++;
     g_t[g_ntargets++] = t;
     say("HiAR_Unity: hiarAddTarget: %s added as target %d", cfg, t.id);
@@ -464,7 +463,6 @@ API void hiarSetTargetOptionFloat(int id, int option, float value)
 {
     target *t = find(id);
     if (!t || option < 0 || option >= MAX_OPTIONS) { fail(E_INVALID_ENUM, "hiarSetTargetOptionFloat: no such target or option"); return; }
-    t->optf[option] = value;
     say("HiAR_Unity: target %d option %d = %g", id, option, value);
 }
 

@@ -1,4 +1,4 @@
-// Part of the cloud service stand-in: a request's fields from its query and a urlencoded or multipart/form-data body.
+// Part of the cloud service stand-in: a request's fields from its urlencoded or multipart/form-data body.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,6 @@ static class Form
     public static Dictionary<string, byte[]> Read(HttpListenerRequest req)
     {
         var f = new Dictionary<string, byte[]>();
-        AddUrlEncoded(f, req.Url.Query.TrimStart('?'));
         if (!req.HasEntityBody) return f;
         byte[] body;
         using (var ms = new MemoryStream()) { req.InputStream.CopyTo(ms); body = ms.ToArray(); }

@@ -1,5 +1,5 @@
 // Stand-in for the SDK's cloud service: licence endpoint, cloud recognition, key packages, catalog files, crash logs.
-// Start: mono CloudServer.exe <port, 0 for a free one> <catalog folder> [--seconds N]; prints
+// Start: mono CloudServer.exe <port, 0 for a free one> <catalog folder>; prints
 // "listening on http://127.0.0.1:<port>/", then one line per request.
 // POST /auth   licence (Auth.oauthUrl): always refuses, retCode 401005 (the SDK's wrong-key case) and a comment.
 // POST /reco   recognition (apis.recognize.recognize): token + JPEG "image" part -> retCode 0 and every catalog target.
@@ -18,19 +18,17 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 static class Program
 {
     static string catalog;
     static int crashCount;
-    static Timer stopTimer;
 
     static int Main(string[] args)
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: CloudServer <port|0> <catalog folder> [--seconds N]");
+            Console.Error.WriteLine("usage: CloudServer <port|0> <catalog folder>");
             return 2;
         }
         int port = int.Parse(args[0]);
@@ -46,8 +44,6 @@ static class Program
         var listener = new HttpListener();
         listener.Prefixes.Add(prefix);
         listener.Start();
-        if (args.Length > 3 && args[2] == "--seconds")
-            stopTimer = new Timer(_ => Environment.Exit(0), null, int.Parse(args[3]) * 1000, Timeout.Infinite);
         Console.WriteLine("listening on " + prefix);
         while (true)
         {
