@@ -117,8 +117,8 @@ public class VideoTests
         Assert.InRange(vp.getCurrentPosition(), 0, 1000);
 
         // Later enables reopen the known clip at the kept position; a user pause survives.
-        vp.seekTo(5000);
         vp.Pause();
+        vp.seekTo(5000);
         vp.gameObject.SetActive(false);
         vp.gameObject.SetActive(true);
         Player.RunFrames(20);
