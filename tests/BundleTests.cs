@@ -103,28 +103,23 @@ public class BundleTests
             Assert.Same(engine.transform, poster.LoadedUnder);
             Assert.False(poster.LoadedActive);
             Assert.Equal(IHsLoadStatus.HasConfig, loaded.Status);
+
+            // A bundle on disk is not fetched again.
+            events.Log.Clear();
+            poster.downloadBundleFromHiAR(poster.Recokey.M_RecoResult);
+            Scene.Frames(engine, 5);
+            Assert.Empty(events.Log);
+            Assert.Single(poster.Configured);
             Assert.Empty(Player.Exceptions);
         }
     }
 
     [Fact]
-    public void ABundleOnDiskIsNotFetchedAgainAndAnUnservedAddressReportsAnError()
+    public void AnUnservedAddressReportsAnError()
     {
         using (CloudService cloud = new CloudService(Path.Combine(Scene.Root, "catalog")))
         {
             HiAREngine engine = Scene.Engine();
-            Zip(cloud.Catalog, "box.zip", "assets/models/box.prefab");
-            Events events = new Events();
-            Poster poster = Bind("k1", cloud.Url + "/files/box.zip", events);
-            poster.downloadBundleFromHiAR(poster.Recokey.M_RecoResult);
-            Until(engine, () => poster.Configured.Count > 0);
-            events.Log.Clear();
-
-            poster.downloadBundleFromHiAR(poster.Recokey.M_RecoResult);
-            Scene.Frames(engine, 5);
-            Assert.Empty(events.Log);
-            Assert.Single(poster.Configured);
-
             Events missingEvents = new Events();
             Poster missing = Bind("k2", cloud.Url + "/files/missing.zip", missingEvents);
             missing.downloadBundleFromHiAR(missing.Recokey.M_RecoResult);
