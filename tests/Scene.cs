@@ -48,6 +48,7 @@ static class Scene
             Environment.SetEnvironmentVariable(name, null);
         Environment.SetEnvironmentVariable("HIAR_STUB_SCENE", Path.Combine(Root, "scene.txt"));
         Directory.CreateDirectory(Root);
+        Directory.CreateDirectory(StreamingAssets);
     }
 
     /// <summary>
