@@ -132,8 +132,29 @@ public class VideoTests
     }
 
     [Fact]
+    public void AClipOfAnotherSizeGetsBuffersOfItsSize()
+    {
+        VideoPlayer vp = Quad(null, v => v.LocalPath = "clip.mp4");
+        Player.RunFrames(2);
+        string small = Path.Combine(Scene.Root, "small.mp4");
+        File.WriteAllText(small, "64 48");
+        BasePlayer bvp = Scene.Private<BasePlayer>(vp, "bvp");
+        Texture2D texture = null;
+        Assert.Equal(0, bvp.Open(small, t => texture = t, true));
+        Assert.Equal(64, texture.width);
+        Assert.Equal(0, bvp.UpdateTexture(texture));
+        Assert.Empty(Player.Exceptions);
+    }
+
+    [Fact]
     public void AbsolutePathComesBeforeLocalPathAndAStreamOpensTheUrl()
     {
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Quad(null, v => v.LocalPath = "clip.mp4");
+        Player.RunFrames(2);
+        Assert.Empty(Player.Exceptions);
+        Application.platform = RuntimePlatform.WindowsPlayer;
+
         VideoPlayer missing = Quad(null, v => { v.LocalPath = "clip.mp4"; v.AbsolutePath = Path.Combine(Scene.Root, "missing.mp4"); });
         Player.RunFrames(5);
         Assert.False(missing.GetComponent<Renderer>().enabled);
@@ -165,9 +186,11 @@ public class VideoTests
     public void DownloadReportsErrorsSavesUnderTheUrlMd5AndTheNextStartUsesTheCache()
     {
         HiAREngine engine = Scene.Engine();
-        LoadLog empty = new LoadLog();
-        Download("", empty);
+        VideoPlayer quiet = Download("", null);
         Scene.Frames(engine, 2);
+        LoadLog empty = new LoadLog();
+        quiet.RegisterLoadVideoEventHandler(empty);
+        quiet.DownLoadVideo("");
         Assert.Equal(new[] { "start ", "error url is null or empty" }, empty.Events);
 
         string url, cached;

@@ -148,11 +148,13 @@ namespace branerix
 					m_mPlay.SetColor ("_MaskColor", m_maskColor);
 				}
 			}
-			// The factory returns null on platforms it does not list; every later use of bvp
-			// checks for null except the Loop assignment on the next line.
+			// The factory returns null on platforms it does not list; every use of bvp checks
+			// for null.
 			bvp = VideoPlayerFactory.create (this);
-            bvp.Loop = m_isLoop;
-			bvp.CopyVideoFileToPlatform (m_localPath);
+			if (bvp != null) {
+				bvp.Loop = m_isLoop;
+				bvp.CopyVideoFileToPlatform (m_localPath);
+			}
         }
 
 		bool needOpenVideo = false;
@@ -395,19 +397,17 @@ namespace branerix
             if(loadVideoEventHandler != null){
                 loadVideoEventHandler.OnLoadStart(url);
             }
-            // The busy flag is cleared only when a handler is registered, so without a handler a
-            // rejected call blocks later downloads.
             if(string.IsNullOrEmpty(url)){
+                isinDownloadVideo = false;
                 if(loadVideoEventHandler != null){
-                    isinDownloadVideo = false;
                     loadVideoEventHandler.OnLoadError(new Exception("url is null or empty"));
                 }
                 return;
             }
             if(Application.internetReachability == NetworkReachability.NotReachable)
             {
+                isinDownloadVideo = false;
                 if(loadVideoEventHandler != null){
-                    isinDownloadVideo = false;
                     loadVideoEventHandler.OnLoadError(new Exception("Network unavaliable"));
                 }
                 return;

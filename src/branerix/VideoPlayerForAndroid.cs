@@ -11,9 +11,10 @@ namespace branerix
         static int playerCount = 0;
         /// <summary>
         /// Maps callback indexes to instances so the static native callback can find its player.
-        /// Indexes only increase and are never reused.
+        /// Indexes only increase and are never reused. Synchronized, since the native callback
+        /// removes entries on its own thread.
         /// </summary>
-        static Hashtable players = new Hashtable ();
+        static Hashtable players = Hashtable.Synchronized (new Hashtable ());
         private System.Action<Texture2D> prepared;
 
         [DllImport("HiAR_Unity")]
@@ -150,9 +151,12 @@ namespace branerix
 				WWW www = new WWW(filepath);
 				while (!www.isDone){}
 				if (!string.IsNullOrEmpty(www.error))  {
+					LogUtil.LogError("CopyVideoFileToPlatform " + filepath + ": " + www.error);
+					www.Dispose();
 					return;
 				}
 				System.IO.File.WriteAllBytes(destinationPath, www.bytes); 
+				www.Dispose();
 			}
 		
 		}

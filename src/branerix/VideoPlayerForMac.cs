@@ -32,6 +32,10 @@ namespace branerix
 
 		private delegate void CompleteCallback(int self, IntPtr ptr);
 
+		// Native code keeps the ready callback after video_texture_open returns, so the delegate
+		// must stay referenced.
+		private static readonly Callback readyCallback = onVideoReady;
+
 		[DllImport(LibraryName, EntryPoint = "video_texture_init")]
 		static extern IntPtr video_texture_init();
 
@@ -210,7 +214,13 @@ namespace branerix
 				path = resource;
 				progressing = true;
 				// The native open is asynchronous; the texture arrives later through onVideoReady.
-				video_texture_open(pushPlayer(this), nativePtr, resource, false, onVideoReady);
+				// A refused open frees the handle, so a later open can run.
+				int self = pushPlayer(this);
+				if (!video_texture_open(self, nativePtr, resource, false, readyCallback))
+				{
+					erasePlayer(self);
+					progressing = false;
+				}
 				OnOpened();
 			}
 			else

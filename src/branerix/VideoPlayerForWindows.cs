@@ -77,11 +77,10 @@ namespace branerix
 			// Returns 1 without calling the prepared callback if the dimensions are not positive.
 			if(m_videoWidth <= 0 || m_videoHeight <=0)
 				return 1;
-			if (m_movieTexture == null)
+			// The texture and the frame buffer are kept across opens of clips of the same size.
+			if (m_movieTexture == null || m_movieTexture.width != m_videoWidth || m_movieTexture.height != m_videoHeight)
 				m_movieTexture = new Texture2D (m_videoWidth, m_videoHeight, TextureFormat.ARGB32, false);
-			// The frame buffer is kept across opens, so a new video with a different size keeps
-			// the old length until Close clears it.
-			if (m_frameData == null)
+			if (m_frameData == null || m_frameData.Length != m_videoWidth * m_videoHeight)
 				m_frameData = new Color32[m_videoWidth * m_videoHeight];
 
 			m_movieTexture.hideFlags = HideFlags.HideAndDontSave;

@@ -149,7 +149,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly string url;
         readonly byte[] data;
@@ -182,6 +182,7 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public string error { get { return err; } }
         public byte[] bytes { get { return data ?? new byte[0]; } }
+        public void Dispose() { }
 
         public AssetBundle assetBundle
         {

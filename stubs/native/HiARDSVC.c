@@ -1,19 +1,20 @@
 /* Stand-in for HiARDSVC, the Windows video player library that HiARVpManager binds: no codec.
-   An existing file, or an http(s):// address (a stream), opens as a 320x240 clip of 10000 ms; a
-   missing file opens as 0 x 0 with length 0. Position runs on the monotonic clock while playing;
+   An existing file, or an http(s):// address (a stream), opens as a 320x240 clip of 10000 ms (a file
+   whose text starts with "<width> <height>" at that size); a missing file opens as 0 x 0 with length 0. Position runs on the monotonic clock while playing;
    at the end it wraps when looping, else it stays at the end and playback stops.
    Frame = width*height RGBA bytes (Unity Color32), one solid colour from the position p (ms):
    r = 255*p/length, g = 255-r, b = 128, a = 255.
    The prepared-notify callback is never called (the SDK keeps no reference to the delegate). */
 #include <stdbool.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <string.h>
 #include <strings.h>
 #include <time.h>
 #include <pthread.h>
 #include <sys/stat.h>
 
-#define MAXP 127 /* ids 0..126: CreatePlayer returns one signed byte (MarshalAs I1) */
+#define MAXP 1024
 #define W 320
 #define H 240
 #define LEN 10000
@@ -60,7 +61,7 @@ bool ReleaseEnviroment(void) {
 }
 
 /* Slots are handed out round-robin so a late ReleasePlayer of an old id hits no new player. */
-int8_t CreatePlayer(void) {
+int32_t CreatePlayer(void) {
     int id = -1;
     pthread_mutex_lock(&mu);
     for (int i = 0; inited && i < MAXP && id < 0; i++) {
@@ -68,7 +69,7 @@ int8_t CreatePlayer(void) {
         if (!P[k].used) { memset(&P[k], 0, sizeof P[k]); P[k].used = 1; id = k; next = k + 1; }
     }
     DONE;
-    return (int8_t)id;
+    return id;
 }
 
 void ReleasePlayer(int32_t id) { Player *p = get(id); if (p) { p->used = 0; DONE; } }
@@ -93,12 +94,15 @@ static void utf16to8(const uint16_t *s, char *o, size_t n) {
 void OpenClip(int32_t id, const uint16_t *szFile) {
     char path[4096] = "";
     struct stat st;
+    int w = W, h = H;
     if (szFile) utf16to8(szFile, path, sizeof path);
-    int ok = !strncasecmp(path, "http://", 7) || !strncasecmp(path, "https://", 8) ||
-             (path[0] && stat(path, &st) == 0 && S_ISREG(st.st_mode));
+    int stream = !strncasecmp(path, "http://", 7) || !strncasecmp(path, "https://", 8);
+    int ok = stream || (path[0] && stat(path, &st) == 0 && S_ISREG(st.st_mode));
+    FILE *f = ok && !stream ? fopen(path, "r") : NULL;
+    if (f) { if (fscanf(f, "%d %d", &w, &h) != 2 || w <= 0 || h <= 0) w = W, h = H; fclose(f); }
     Player *p = get(id);
     if (!p) return;
-    p->w = ok ? W : 0; p->h = ok ? H : 0; p->len = ok ? LEN : 0;
+    p->w = ok ? w : 0; p->h = ok ? h : 0; p->len = ok ? LEN : 0;
     p->playing = 0; p->base = 0;
     DONE;
 }
@@ -133,10 +137,10 @@ void SetPosition(int32_t id, int32_t pos) {
 }
 
 /* Returns 0 with the frame written into pic (w*h*4 bytes), -1 when there is no frame. */
-int8_t GetCurrentImage(int32_t id, uint8_t *pic) {
+int32_t GetCurrentImage(int32_t id, uint8_t *pic) {
     Player *p = get(id);
     if (!p) return -1;
-    int8_t r = -1;
+    int32_t r = -1;
     if (pic && p->w > 0 && p->h > 0) {
         uint8_t c[4] = { (uint8_t)(255 * p->base / p->len), 0, 128, 255 };
         c[1] = (uint8_t)(255 - c[0]);
@@ -148,7 +152,7 @@ int8_t GetCurrentImage(int32_t id, uint8_t *pic) {
 }
 
 /* Writes the size (0 x 0 when no clip is open); 0 when a clip with a picture is open, else -1. */
-int8_t GetVideoWidthHeight(int32_t id, int32_t *width, int32_t *height) {
+int32_t GetVideoWidthHeight(int32_t id, int32_t *width, int32_t *height) {
     Player *p = get(id);
     int w = 0, h = 0;
     if (p) { w = p->w; h = p->h; DONE; }
@@ -158,7 +162,7 @@ int8_t GetVideoWidthHeight(int32_t id, int32_t *width, int32_t *height) {
 }
 
 /* The delegate may be collected as soon as this returns, so it is neither kept nor called. */
-int8_t SetPreparedNotifyCallBack(int32_t id, void (*cb)(int32_t)) {
+int32_t SetPreparedNotifyCallBack(int32_t id, void (*cb)(int32_t)) {
     Player *p = get(id);
     (void)cb;
     if (!p) return -1;

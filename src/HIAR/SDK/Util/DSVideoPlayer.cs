@@ -77,14 +77,19 @@ namespace HIAR.SDK.Util
             }
 
             // Pinned so the collector cannot move the array while native code writes into it. The
-            // pin is released right after the call.
+            // pin is released right after the call, also when the call throws.
             GCHandle handle = GCHandle.Alloc(frame, GCHandleType.Pinned);
             IntPtr target = handle.AddrOfPinnedObject();
             Int32 result;
             
-            result = HiARVpManager.GetCurrentImage(nativeID, target);
-
-            handle.Free();
+            try
+            {
+                result = HiARVpManager.GetCurrentImage(nativeID, target);
+            }
+            finally
+            {
+                handle.Free();
+            }
             return result;
         }
 

@@ -26,7 +26,6 @@ namespace HIAR.SDK.Util
         private static extern bool ReleaseEnviroment();
 
         [DllImport(Libray, CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
         private static extern int CreatePlayer();
 
         [DllImport(Libray, CallingConvention = CallingConvention.Cdecl)]
@@ -66,11 +65,9 @@ namespace HIAR.SDK.Util
         public static extern void SetPosition(Int32 playerId, Int32 pos);
 
         [DllImport(Libray, CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
         public static extern Int32 GetCurrentImage(Int32 playerId, IntPtr pic);
 
         [DllImport(Libray, CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
         public static extern Int32 GetVideoWidthHeight(Int32 playerId, ref Int32 width, ref Int32 height);
 
         /// <summary>
@@ -78,7 +75,6 @@ namespace HIAR.SDK.Util
         /// must hold a reference for as long as native code may invoke it.
         /// </summary>
         [DllImport(Libray, CallingConvention = CallingConvention.Cdecl)]
-        [return: MarshalAs(UnmanagedType.I1)]
         public static extern Int32 SetPreparedNotifyCallBack(Int32 playerId, MulticastDelegate callback);
 
         private bool inited = false;
