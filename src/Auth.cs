@@ -269,7 +269,10 @@ public class Auth
                 else
                 {
                     string crashRes = File.ReadAllText(crashReq1.responseFile);
+                    File.Delete(crashReq1.responseFile);
                     LogUtil.Log("uploadCrashLog: " + crashRes);
+                    // An uploaded log is not sent again on the next success.
+                    File.Delete(crashFile);
                 }
             });
 

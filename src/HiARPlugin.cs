@@ -64,6 +64,8 @@ public static class HiARPlugin
             //register the callback delegate
             logCallback = lcb;
             //alloc refrence, avoid the System.GC auto delete
+            if (logCallbackGCH.IsAllocated)
+                logCallbackGCH.Free();
             logCallbackGCH = GCHandle.Alloc(logCallback);
         }
 

@@ -37,7 +37,7 @@ public class CacheAndDatasetTests
     public void CloudDataManagerFlushesRecordsAndANewInstanceReadsThemBack()
     {
         CloudDataManager manager = CloudDataManager.Instance(Scene.Root);
-        Assert.True(manager.add(new CloudTargetData("k1", "poster", "", "s1", "http://c/1", 640, 480, KeyType.IMAGE)));
+        Assert.True(manager.add(new CloudTargetData("k1", "poster", "", "s1", "http://c/1?q=\"a\\b\"\n", 640, 480, KeyType.IMAGE)));
         Assert.False(manager.add(new CloudTargetData("k1", "again", "", "", "", 1, 1, KeyType.IMAGE)));
         Assert.True(manager.add(new CloudTargetData("k2", "card", "", "", "", 2, 3, KeyType.FM)));
         manager.remove("k2");
@@ -48,7 +48,7 @@ public class CacheAndDatasetTests
         CloudTargetData data = Assert.Single(reread.getCloudDataList());
         Assert.Equal("k1", data.keyId);
         Assert.Equal("poster", data.imgName);
-        Assert.Equal("http://c/1", data.content);
+        Assert.Equal("http://c/1?q=\"a\\b\"\n", data.content);
         Assert.Equal(640, data.width);
         Assert.Equal(KeyType.IMAGE, data.type);
         reread.stop_sync();
@@ -67,6 +67,9 @@ public class CacheAndDatasetTests
         keys.initKeyManager();
         Assert.Equal(7, keys.getCloudKeyList().Count);
         Assert.True(keys.getKeyFromID("c3").IsCloudReco);
+        keys.addImageKey("", "local");
+        keys.removeKeyFromID("local");
+        Assert.False(keys.contain("local"));
 
         keys.keyMaxCheck();
         Assert.Equal(new[] { "c6", "c5", "c4", "c3", "c2" }, keys.getCloudKeyList().Select(k => k.KeyID).ToArray());

@@ -174,6 +174,10 @@ public class CloudTests
 
             AuthResult.setResult("{\"token\":\"t\",\"apis\":{\"recognize\":{\"recognize\":\"http://127.0.0.1:9/reco\"},\"log\":{}}}");
             Assert.Equal("start RESULT_NET_ERROR", trigger());
+            File.WriteAllText(Path.Combine(cloud.Catalog, "page.html"), "<html></html>");
+            AuthResult.setResult("{\"token\":\"t\",\"apis\":{\"recognize\":{\"recognize\":\"" + cloud.Url + "/files/page.html\"},\"log\":{}}}");
+            Assert.Equal("start RESULT_PARSE_ERROR", trigger());
+            Assert.Equal(CloudRecoStatus.FREE, RecognizeManager.Instance().getStatus());
             cloud.SetAuthResult("");
             game.Events.Clear();
             game.TiggerCloudReco();

@@ -42,6 +42,7 @@ namespace branerix
         /// </summary>
         public void OnDestory()
         {
+            stop_sync();
             flush();
             m_dataSets.Clear();
             m_dataSets = null;
@@ -180,8 +181,8 @@ namespace branerix
         }
 
         /// <summary>
-        /// Elapsed fires on a thread-pool thread, so flush also runs off the Unity main thread. The
-        /// timer repeats every 5000 ms until stop_sync is called.
+        /// Elapsed fires on a thread-pool thread, so the flush is handed to the main thread, where
+        /// the list changes. The timer repeats every 5000 ms until stop_sync is called.
         /// </summary>
         private void start_sync()
         {
@@ -199,7 +200,7 @@ namespace branerix
 
         private void sync_daemon(System.Object sender, ElapsedEventArgs e)
         {
-            flush();
+            Ripple.Operation.Single<Ripple.Operation.Timer>.instance().Fire(0, flush);
         }
 
     }

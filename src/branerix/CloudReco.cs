@@ -61,9 +61,25 @@ namespace branerix
                         LogUtil.Log("cloudReco: " + cloudRecoResponse.error);
                         return;
                     }
-                    // The response body is read from the file the request saved.
-                    string responseString = File.ReadAllText(cloudRecoResponse.responseFile);
-                    IKEY key = parseResponse(responseString);
+                    // The response body is read from the file the request saved. A body that
+                    // cannot be read or parsed is reported as RESULT_PARSE_ERROR.
+                    IKEY key;
+                    try
+                    {
+                        string responseString = File.ReadAllText(cloudRecoResponse.responseFile);
+                        File.Delete(cloudRecoResponse.responseFile);
+                        key = parseResponse(responseString);
+                    }
+                    catch (Exception e)
+                    {
+                        if (requestComplete != null)
+                        {
+                            requestComplete(CloudRecoResult.RESULT_PARSE_ERROR);
+                            requestComplete = null;
+                        }
+                        LogUtil.Log("cloudReco: " + e.Message);
+                        return;
+                    }
                     // A key with no SourceID had no resource for this platform, so it is reported
                     // as RESULT_KEY_ERROR.
                     if (key != null && !string.IsNullOrEmpty(key.SourceID))

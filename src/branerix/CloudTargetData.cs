@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using LitJson;
 
 namespace branerix
@@ -74,20 +75,27 @@ namespace branerix
         public JSONNode ConvertToJsonNode()
         {
             // Every value, including width, height, type and syncFlag, is written as a JSON
-            // string. The reader turns the numeric ones back with AsInt.
-            string json = "{\"keyId\":\"" + keyId
-                + "\",\"imgName\":\"" + imgName
-                + "\", \"keyGrounp\":\"" + keyGrounp
-                + "\", \"sourceId\":\"" + sourceId
-                + "\", \"content\":\"" + content
+            // string, the text ones escaped. The reader turns the numeric ones back with AsInt.
+            string json = "{\"keyId\":\"" + Escape(keyId)
+                + "\",\"imgName\":\"" + Escape(imgName)
+                + "\", \"keyGrounp\":\"" + Escape(keyGrounp)
+                + "\", \"sourceId\":\"" + Escape(sourceId)
+                + "\", \"content\":\"" + Escape(content)
                 + "\", \"width\":\"" + width
                 + "\", \"height\":\"" + height
-                + "\", \"lastReference\":\"" + lastReference
+                + "\", \"lastReference\":\"" + Escape(lastReference)
                 + "\", \"type\":\"" + (int)type
                 + "\", \"syncFlag\":\"" + syncFlag
                 + "\"}";
             JSONNode node = JSONNode.Parse(json);
             return node;
+        }
+
+        private static string Escape(string text)
+        {
+            StringBuilder sb = new StringBuilder();
+            JSONNode.WriteString(sb, text ?? "");
+            return sb.ToString(1, sb.Length - 2);
         }
     }
 }

@@ -121,9 +121,11 @@ namespace branerix
 				while(!unpackWWW.isDone){}
 				if (!String.IsNullOrEmpty (unpackWWW.error)) {
 					LogUtil.Log("unpackWWW.error"+unpackWWW.error);
+					unpackWWW.Dispose();
 					return false;
 				} 
 				File.WriteAllBytes (androidKeyPathFile, unpackWWW.bytes);
+				unpackWWW.Dispose();
 			}
 			return true;
 		}

@@ -171,6 +171,7 @@ namespace branerix
 		public void removeKey(IKEY key) {
 			if (contain(key.KeyID)) {
 				m_cloudkeyList.Remove(key);
+				m_localkeyList.Remove(key);
 				// The stored record is dropped only for persistent keys.
 				if (key.Persistent && cloudDataManager.contains (key.KeyID)) {
 					cloudDataManager.remove (key.KeyID);

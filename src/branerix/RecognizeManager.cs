@@ -111,8 +111,8 @@ namespace branerix {
         public void do_recogonize(Texture2D cameraColorCloud) {
             if (cameraColorCloud == null) return;
 
-            // Marks busy before the feature check. Too few features returns to FREE, but a failed
-            // frame grab sends nothing and leaves the status as set here.
+            // Marks busy before the feature check. Too few features or a failed frame grab
+            // returns to FREE.
             status = CloudRecoStatus.RECOGNIZING;
             updateFeatureNum();
             if (cloud_reco_juge_recNum()) {
@@ -120,6 +120,8 @@ namespace branerix {
                 byte[] cloudData = updateFrameSmall(cameraColorCloud);
                 if (cloudData != null)
                     start_cloud_reco(cloudData);
+                else
+                    status = CloudRecoStatus.FREE;
             }
             else {
                 status = CloudRecoStatus.FREE;

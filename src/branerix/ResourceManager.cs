@@ -155,6 +155,7 @@ namespace branerix
 						string temp_file = Path.Combine(assetBundlePath,keyID + ".zip");
 
 						HiARFileUtil.saveByte(File.ReadAllBytes(entry.responseFile), temp_file);
+						File.Delete(entry.responseFile);
 
 						// The unpacked bundle is stored as <keyID>.unity3d, the same name
 						// removeBundle deletes.

@@ -161,7 +161,7 @@ namespace branerix
 
 					Matrix4x4 origin = transform.localToWorldMatrix;
 
-					updateTransform(transform,transformationMatrix,scale,unityPixelRatio);
+					updateTransform(transform,transformationMatrix,scale,UnityPixelRatio);
 
 					Matrix4x4 cur = transform.localToWorldMatrix;
 
@@ -176,7 +176,7 @@ namespace branerix
 
 				} else {
 
-					updateTransform(transformationMatrix,scale,unityPixelRatio);
+					updateTransform(transformationMatrix,scale,UnityPixelRatio);
 
 					// Outside centre mode the pose is taken relative to the engine object's
 					// current placement.
