@@ -16,6 +16,8 @@ namespace branerix
         /// </summary>
         static Hashtable players = Hashtable.Synchronized (new Hashtable ());
         private System.Action<Texture2D> prepared;
+        // Native code keeps the state callback, so the delegate must stay referenced.
+        static readonly NativeAndroidPlugin.VideoStateCallback stateCallback = videoStateCallback;
 
         [DllImport("HiAR_Unity")]
         private static extern System.IntPtr GetRenderEventFunc();
@@ -74,7 +76,7 @@ namespace branerix
 					setLooping (m_loop);
 				}
 				// Each open registers a new index, and the entry is erased once state 0 arrives.
-				NativeAndroidPlugin.setVideoCallback (pushPlayer(this), videoStateCallback);
+				NativeAndroidPlugin.setVideoCallback (pushPlayer(this), stateCallback);
 				prepareAsync ();
 				isDoOpen = 0;
 			} else {

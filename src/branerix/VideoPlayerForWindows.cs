@@ -11,6 +11,8 @@ namespace branerix
         private int m_videoWidth = 0;
 		private int m_videoHeight = 0;
         private int m_videoPlayerId = -1;
+		// Native code keeps the prepared callback, so the delegate must stay referenced.
+		private DelegateOnPrepared OnVideoPrpared;
 		/// <summary>
 		/// The native player comes from a shared manager, and the ID is released in the finalizer,
 		/// which runs on the GC thread at an unspecified time.
@@ -18,7 +20,7 @@ namespace branerix
 		public VideoPlayerForWindows (VideoPlayer vp):base(vp){
 			player = HiARVpManager.Instance.CreateSingleDSVideoPlayer ();
             m_videoPlayerId = HiARVpManager.Instance.CreateVideoPlayerID();
-			DelegateOnPrepared OnVideoPrpared = new DelegateOnPrepared (OnVideoPrepared);   
+			OnVideoPrpared = new DelegateOnPrepared (OnVideoPrepared);   
 			player.SetPreparedNotifyCallBack (OnVideoPrpared);
 		}
 		~VideoPlayerForWindows(){

@@ -4,7 +4,7 @@
    at the end it wraps when looping, else it stays at the end and playback stops.
    Frame = width*height RGBA bytes (Unity Color32), one solid colour from the position p (ms):
    r = 255*p/length, g = 255-r, b = 128, a = 255.
-   The prepared-notify callback is never called (the SDK keeps no reference to the delegate). */
+   The prepared-notify callback is never called. */
 #include <stdbool.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -161,7 +161,7 @@ int32_t GetVideoWidthHeight(int32_t id, int32_t *width, int32_t *height) {
     return w > 0 && h > 0 ? 0 : -1;
 }
 
-/* The delegate may be collected as soon as this returns, so it is neither kept nor called. */
+/* The callback is neither kept nor called. */
 int32_t SetPreparedNotifyCallBack(int32_t id, void (*cb)(int32_t)) {
     Player *p = get(id);
     (void)cb;
