@@ -177,7 +177,7 @@ public class BackgroundCamera
     }
     /// <summary>
     /// 更新相机背景纹理数据，每帧都要调用。
-    /// 调用HiARPlugin.zalravikUpdateFrame()：获取视频背景图像，图像格式为32位颜色值(32 bits color long)
+    /// 调用HiARPlugin.hiarUpdateFrame32()：获取视频背景图像，图像格式为32位颜色值(32 bits color long)
     /// 调用贴图的SetPixels和Apply接口：将获取的背景图像贴到贴图上，自动完成背景纹理更新
     /// </summary>
     public void UpdateTexture()
@@ -191,8 +191,7 @@ public class BackgroundCamera
         {
             if (_cameraColor32Array != null)
             {
-                bool frame = HiARPlugin.hiarUpdateFrame32(_cameraColor32Array);
-                if (frame)
+                if (HiARPlugin.hiarUpdateFrame32(_cameraColor32Array))
                 {
                     _cameraTexture.SetPixels32(_cameraColor32Array);
                     _cameraTexture.Apply(false);
@@ -226,8 +225,8 @@ public class BackgroundCamera
         int p2w = w;
         int p2h = h;
 
-        float p2wInt = p2w;
-        float p2hInt = p2h;
+        float textureWidth = p2w;
+        float textureHeight = p2h;
 
 
         // The array must hold exactly w*h pixels, or SetPixels32 in UpdateTexture will not accept
@@ -262,7 +261,7 @@ public class BackgroundCamera
         MeshFilter mf = gameObject.AddComponent<MeshFilter>();
         // ContentFlipV off gives flipY true. On the unrotated quad this puts the first row of the
         // colour array at the top of the screen.
-        mf.mesh = newCameraMesh(HiAREngine.ContentFlipH, !HiAREngine.ContentFlipV, p2wInt, p2hInt);
+        mf.mesh = newCameraMesh(HiAREngine.ContentFlipH, !HiAREngine.ContentFlipV, textureWidth, textureHeight);
         MeshRenderer mr = gameObject.AddComponent<MeshRenderer>();
         mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         mr.receiveShadows = false;
@@ -384,16 +383,16 @@ public class BackgroundCamera
             if (HiAREngine.ContentRotate90)
             {
 
-                var center = (tempTop - tempBottom);
-                tempTop -= center / 4;
-                tempBottom += center / 4;
+                var span = (tempTop - tempBottom);
+                tempTop -= span / 4;
+                tempBottom += span / 4;
 
             }
             else {
 
-                var center = (tempLeft - tempRight);
-                tempLeft -= center / 4;
-                tempRight += center / 4;
+                var span = (tempLeft - tempRight);
+                tempLeft -= span / 4;
+                tempRight += span / 4;
             }
         }
 

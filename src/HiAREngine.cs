@@ -138,7 +138,7 @@ public class HiAREngine : MonoBehaviour
     private int authNum = 0;
     private int AUTH_COUNT = 3;
 
-    private float[] data;
+    private float[] sensorData;
 
     [HideInInspector]
     public ImageTarget PovCenterObject = null;
@@ -168,7 +168,7 @@ public class HiAREngine : MonoBehaviour
 
  
     //version
-    private string version = "version:v1.3.9_b277e48.";
+    private string sdkVersion = "version:v1.3.9_b277e48.";
     private bool versionError = false;
 
     /**
@@ -200,7 +200,7 @@ public class HiAREngine : MonoBehaviour
 
         if (HiARPlugin.hiarInit())
         {
-            HiARUtils.checkSdkVersion(version, ref _version, ref versionError);
+            HiARUtils.checkSdkVersion(sdkVersion, ref _version, ref versionError);
         }
         else
         {
@@ -217,7 +217,7 @@ public class HiAREngine : MonoBehaviour
 
     void SensorDataForiOS()
     {
-        NativePluginIM.hiarInputSensorData(data);
+        NativePluginIM.hiarInputSensorData(sensorData);
     }
 
     /**
@@ -599,9 +599,7 @@ public class HiAREngine : MonoBehaviour
 
     void showCameraError()
     {
-        int error = HiARPlugin.hiarGetErrorType();
-
-        HiAR_ERROR hiar_error = (HiAR_ERROR)error;
+        HiAR_ERROR hiar_error = (HiAR_ERROR)HiARPlugin.hiarGetErrorType();
 
         if (hiar_error == HiAR_ERROR.HiAR_ERROR_DEVICE_UNAVAILABLE)
         {
@@ -743,8 +741,7 @@ public class HiAREngine : MonoBehaviour
         // mode. Player builds use Destroy.
         if (_cameraBg != null)
         {
-            bool isEditor = Application.isEditor;
-            if (isEditor)
+            if (Application.isEditor)
                 DestroyImmediate(_cameraBg);
             else
                 Destroy(_cameraBg);

@@ -325,9 +325,7 @@ public static class HiARPlugin
     /// </summary>
     public static int hiarUpdateSmallFrame32_iOS(int max_short_edge, [In, Out] byte[] smallBuffer, out int bufferSize)
     {
-        int textureId = 0;
-        textureId = NativePluginIM.hiarUpdateSmallFrame32_iOS(max_short_edge, smallBuffer, out bufferSize);
-        return textureId;
+        return NativePluginIM.hiarUpdateSmallFrame32_iOS(max_short_edge, smallBuffer, out bufferSize);
     }
 
     /**
