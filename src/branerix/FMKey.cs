@@ -30,7 +30,7 @@ namespace branerix
             {
                 TargetID = HiARPlugin.hiarAddTarget(targetPath);
 
-                if (TargetID == -1)
+                if (TargetID == NO_ID)
                 {
 					LogUtil.Log(LogTag + "-------------------------load target on Error : "+targetPath);
                 }

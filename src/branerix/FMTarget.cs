@@ -8,7 +8,7 @@ namespace branerix
         /// Must equal FMKey.DefaultMarkerId, since an unset marker relies on FMKey refusing to load
         /// it.
         /// </summary>
-        private const int DefaultMarkerId = -10000;
+        private const int DefaultMarkerId = FMKey.DefaultMarkerId;
 
         /// <summary>
         /// The key is created from markerId on the first read only. Changing markerId afterwards

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace branerix
 {
     /// <summary>
-    /// Keys are indexed by target ID string; addKey reports whether the key was accepted.
+    /// Keys are indexed by key ID string; addKey reports whether the key was accepted.
     /// </summary>
     public interface IKEYManager
     {
@@ -11,9 +11,9 @@ namespace branerix
 
         void removeKey(IKEY key);
 
-        IKEY getKeyFromID(string targetID);
+        IKEY getKeyFromID(string keyID);
 
-        void removeKeyFromID(string targetID);
+        void removeKeyFromID(string keyID);
 
         /// <summary>
         /// Loads and saves the key set in persistent storage.

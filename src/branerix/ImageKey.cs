@@ -89,7 +89,7 @@ namespace branerix
 				// was not added.
 				cfg = "nft;" + cfg;
 				this.TargetID=HiARPlugin.hiarAddTarget (cfg);
-				if (this.TargetID ==-1) {
+				if (this.TargetID ==NO_ID) {
 					LogUtil.LogError ("ImageKey   === load target on Error : " + cfg);
 				}else { 
 					result = true;
@@ -106,17 +106,17 @@ namespace branerix
 		/// An existing copy is never overwritten, so each key file is copied only once per group
 		/// folder.
 		/// </summary>
-		private bool unpackStreamingAssetTOCacheDir (String keyID)
+		private bool unpackStreamingAssetTOCacheDir (String keyFileName)
 		{
 			String androidKeyPath = Path.Combine (ResourceManager.Instance().defaultAndroidKeyPath, KeyGroup);
 			String streamingAssetsPath = Path.Combine (ResourceManager.Instance().defaultKeyPath, KeyGroup);
 			if (!Directory.Exists (androidKeyPath)) {
 				Directory.CreateDirectory (androidKeyPath);
 			}
-			String androidKeyPathFile = Path.Combine (androidKeyPath, keyID);
+			String androidKeyPathFile = Path.Combine (androidKeyPath, keyFileName);
 			if(!File.Exists(androidKeyPathFile)){
 
-				WWW unpackWWW =new WWW(Path.Combine(streamingAssetsPath, keyID))  ;
+				WWW unpackWWW =new WWW(Path.Combine(streamingAssetsPath, keyFileName))  ;
 				// Blocks the calling thread until the read finishes.
 				while(!unpackWWW.isDone){}
 				if (!String.IsNullOrEmpty (unpackWWW.error)) {

@@ -33,9 +33,9 @@ namespace branerix {
 				if(m_key ==null)
 				{
 					m_key=new ImageKey(keyID_Editor,false,keyGroup_Editor);
-					(m_key as ImageKey).ImgName=imageName;
-					(m_key as ImageKey).Width=(int)imgWidth;
-					(m_key as ImageKey).Height=(int)imgHeight;
+					m_key.ImgName=imageName;
+					m_key.Width=(int)imgWidth;
+					m_key.Height=(int)imgHeight;
 					if (!KeyManager.Instance().contain(m_key.KeyID)) {
 						if (m_key.load (KeyPathType.LOCAL)) {	
 							KeyManager.Instance ().addKey (m_key);
@@ -58,8 +58,8 @@ namespace branerix {
 				// 0.
 				if (unityPixelRatio == 0f) {
 					HiARPlugin.hiarSetTargetOptionFloat (this.Recokey.TargetID,option, currentNFTScale);
-					Int32 patternInfo1, patternInfo2;
-					HiARPlugin.hiarGetTargetPatternInfo(this.Recokey.TargetID,this.patternID, null, out this.Width_Unity, out this.Height_Unity,out patternInfo1, out patternInfo2);
+					Int32 imageSizeX, imageSizeY;
+					HiARPlugin.hiarGetTargetPatternInfo(this.Recokey.TargetID,this.patternID, null, out this.Width_Unity, out this.Height_Unity,out imageSizeX, out imageSizeY);
 					this.unityPixelRatio = Width_Unity/this.PixelWidth;
 				}
 				return unityPixelRatio==0f?1f:unityPixelRatio;

@@ -229,11 +229,11 @@ namespace branerix
 
 		public void ResetKeyStatus()
 		{
-			foreach (IKEY IKEY in m_cloudkeyList) {
-				IKEY.Status = KeyStatus.FREE;
+			foreach (IKEY key in m_cloudkeyList) {
+				key.Status = KeyStatus.FREE;
 			}
-			foreach (IKEY IKEY in m_localkeyList) {
-				IKEY.Status = KeyStatus.FREE;
+			foreach (IKEY key in m_localkeyList) {
+				key.Status = KeyStatus.FREE;
 			}
 		}
 

@@ -246,11 +246,11 @@ namespace branerix
 
 					//left hand to right hand
 					Matrix4x4 rhMatrix = Matrix4x4.Scale (Vector3.one*UnityPixelRatio);
-					Matrix4x4 matrix2 = Matrix4x4.TRS (Vector3.zero, Quaternion.Euler(Vector3.right * 270), Vector3.one);
+					Matrix4x4 correctionMatrix = Matrix4x4.TRS (Vector3.zero, Quaternion.Euler(Vector3.right * 270), Vector3.one);
 					// Moves the origin by half the target width and height, so the pose is
 					// measured from the target's centre and not its corner.
-					Matrix4x4 matrix3 = Matrix4x4.TRS (new Vector3 (Width_Unity * 0.5f, 0.0f, Height_Unity * 0.5f), Quaternion.identity, Vector3.one);
-					transformationMatrix = transformationMatrix * matrix2 * matrix3 * rhMatrix;
+					Matrix4x4 centerOffsetMatrix = Matrix4x4.TRS (new Vector3 (Width_Unity * 0.5f, 0.0f, Height_Unity * 0.5f), Quaternion.identity, Vector3.one);
+					transformationMatrix = transformationMatrix * correctionMatrix * centerOffsetMatrix * rhMatrix;
 				}
 
 			}
@@ -336,9 +336,9 @@ namespace branerix
 			float[] matrix = new float[16];
 			float[] projectMatrix = MathFunctions.FloatArrayFormMatirx(BackgroundCamera.projectMatrix);
 
-			float ffov = svgScheRatio * 2.0f / (float)Math.Abs(BackgroundCamera.originProjectMatrix[5]);
+			float ffov = svgScheRatio * 2.0f / Math.Abs(BackgroundCamera.originProjectMatrix[5]);
 			// Distance grows with target width; a larger factor brings the target closer.
-			float transZ = svgScheRatio * (float)Width_Unity / ffov;
+			float transZ = svgScheRatio * Width_Unity / ffov;
 			transZ = transZ/factor;
 
 			float ax = projectMatrix[0] * projectMatrix[5] - projectMatrix[4] * projectMatrix[1];
