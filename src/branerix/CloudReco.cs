@@ -4,7 +4,6 @@ using Ripple.Operation;
 using System.IO;
 using LitJson;
 using System;
-using System.Collections;
 
 namespace branerix
 {

@@ -87,8 +87,7 @@ namespace branerix
                 + "\", \"type\":\"" + (int)type
                 + "\", \"syncFlag\":\"" + syncFlag
                 + "\"}";
-            JSONNode node = JSONNode.Parse(json);
-            return node;
+            return JSONNode.Parse(json);
         }
 
         private static string Escape(string text)

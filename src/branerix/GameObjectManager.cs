@@ -76,11 +76,11 @@ namespace branerix
             // set never grows past five.
             if (m_unusedGameobjectIndex.Count() >= GameObjectManager.m_limit)
             {
-                IHsGameObject go = getFirstUnusedWihtLock();
+                IHsGameObject go = getFirstUnused();
                 destory(go);
             }
             hsGameObject.Hide(transform);
-            addUnusedWithLock(hsGameObject);
+            addUnused(hsGameObject);
         }
 
         private bool hasUnused(string key)
@@ -88,7 +88,7 @@ namespace branerix
             return m_unusedGameobjects.ContainsKey(key);
         }
 
-        private IHsGameObject getFirstUnusedWihtLock()
+        private IHsGameObject getFirstUnused()
         {
             if (m_unusedGameobjectIndex.Count > 0)
             {
@@ -97,7 +97,7 @@ namespace branerix
             return null;
         }
 
-        private void addUnusedWithLock(IHsGameObject hsGameObject)
+        private void addUnused(IHsGameObject hsGameObject)
         {
             m_unusedGameobjectIndex.Add(hsGameObject);
             m_unusedGameobjects.Add(hsGameObject.Url, hsGameObject);

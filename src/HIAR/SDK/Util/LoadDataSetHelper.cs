@@ -94,9 +94,9 @@ namespace HIAR.SDK.Util
                     // is checked again here.
                     if (s.EndsWith(".xml"))
                     {
-                        String tmp = Path.GetDirectoryName(s);
-                        String tmp2 = Path.Combine(tmp, Path.GetFileNameWithoutExtension(s));
-                        if (Directory.Exists(tmp2))
+                        String xmlFolder = Path.GetDirectoryName(s);
+                        String dataSetFolder = Path.Combine(xmlFolder, Path.GetFileNameWithoutExtension(s));
+                        if (Directory.Exists(dataSetFolder))
                             data.Add(s);
                     }
                 }
@@ -128,8 +128,8 @@ namespace HIAR.SDK.Util
             if (KeyItemListNode == null)
                 return list;
             XmlNodeList lst = KeyItemListNode.ChildNodes;
-            String tmp = Path.GetDirectoryName(filePath);
-            String relatedPath = Path.Combine(tmp, Path.GetFileNameWithoutExtension(filePath));
+            String xmlFolder = Path.GetDirectoryName(filePath);
+            String relatedPath = Path.Combine(xmlFolder, Path.GetFileNameWithoutExtension(filePath));
             foreach (XmlNode node in lst)
             {
                 if (!node.Name.Equals("KeyItem"))
