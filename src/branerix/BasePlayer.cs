@@ -58,11 +58,11 @@ namespace branerix
 			get{ return m_loop; }
 		}
 
-		protected VideoPlayer m_gameObject;
+		protected VideoPlayer m_videoPlayer;
 
 		public BasePlayer (VideoPlayer vp) {
 
-			m_gameObject = vp;
+			m_videoPlayer = vp;
 		
 		}
 

@@ -336,7 +336,7 @@ namespace branerix
 				isInitial = true;
                 pState = PlayState.READY;
 			}
-			int rel = bvp.Open (m_videoPath.Trim(), (Texture2D texture) => 
+			bvp.Open (m_videoPath.Trim(), (Texture2D texture) => 
 			{
                 // If the object was disabled while the open was in flight, playback is paused and
                 // no texture is attached.

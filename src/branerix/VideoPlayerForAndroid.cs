@@ -134,7 +134,7 @@ namespace branerix
 			if (texture != null) {
 				// The native texture handle is passed as an int to the render thread plugin event,
 				// which fills the texture on the GPU.
-				int texId = ((System.IntPtr)texture.GetNativeTexturePtr ()).ToInt32 ();
+				int texId = texture.GetNativeTexturePtr ().ToInt32 ();
 				GL.IssuePluginEvent (GetRenderEventFunc(), texId);
 			}
 			return 0;
@@ -179,8 +179,8 @@ namespace branerix
                         player.m_movieTexture = new Texture2D (960, 540, TextureFormat.RGBA32, false);
                         player.prepared.Invoke(player.m_movieTexture);
 						// Resets the offset and scale that the Windows player flips.
-						player.m_gameObject.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(0.0f,0.0f));
-						player.m_gameObject.PlayMaterial.SetTextureScale("_MainTex", new Vector2(1.0f,1.0f));
+						player.m_videoPlayer.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(0.0f,0.0f));
+						player.m_videoPlayer.PlayMaterial.SetTextureScale("_MainTex", new Vector2(1.0f,1.0f));
                         player.prepared = null;
                     }else{
                         Debug.Log("HIARSDK videoStateCallback prepared == null");

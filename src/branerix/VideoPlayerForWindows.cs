@@ -72,8 +72,7 @@ namespace branerix
 			if (player == null)
 				return 1;
 			player.CurrentID = m_videoPlayerId;
-			String file = resource;
-            player.Open(file);
+            player.Open(resource);
             player.Loop(m_loop);
 			player.GetDimension (ref m_videoWidth ,ref m_videoHeight);
 			// Returns 1 without calling the prepared callback if the dimensions are not positive.
@@ -97,8 +96,8 @@ namespace branerix
 			prepareTexture.Invoke(m_movieTexture);
 			// Scale -1,-1 with offset 1,1 flips both axes, since the frames arrive upside down and
 			// mirrored relative to the UV layout.
-			m_gameObject.PlayMaterial.SetTextureScale("_MainTex", new Vector2(-1.0f,-1.0f));
-			m_gameObject.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(1.0f,1.0f));
+			m_videoPlayer.PlayMaterial.SetTextureScale("_MainTex", new Vector2(-1.0f,-1.0f));
+			m_videoPlayer.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(1.0f,1.0f));
 			OnPrePared.Invoke();
 			return 0;
         }

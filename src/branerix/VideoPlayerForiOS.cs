@@ -239,9 +239,9 @@ namespace branerix
 				ready(texture);
 				// The renderer is hidden for 0.25 s so the empty new texture is not shown before a
 				// frame is copied into it.
-				m_gameObject.GetComponent<Renderer>().enabled = false;
-				m_gameObject.StartCoroutine(waitFor(0.25f,delegate{
-					m_gameObject.GetComponent<Renderer>().enabled = true;
+				m_videoPlayer.GetComponent<Renderer>().enabled = false;
+				m_videoPlayer.StartCoroutine(waitFor(0.25f,delegate{
+					m_videoPlayer.GetComponent<Renderer>().enabled = true;
 				}));
 			}
 
@@ -260,9 +260,9 @@ namespace branerix
 			this.buffer = new byte[texture.width * texture.height * 4];
 			progressing = false;
 			this.texture = texture;
-			m_gameObject.PlayMaterial.SetFloat("_FlipX", 1);
-			m_gameObject.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(0, 0));
-			m_gameObject.PlayMaterial.SetTextureScale("_MainTex", new Vector2(1, 1));
+			m_videoPlayer.PlayMaterial.SetFloat("_FlipX", 1);
+			m_videoPlayer.PlayMaterial.SetTextureOffset("_MainTex", new Vector2(0, 0));
+			m_videoPlayer.PlayMaterial.SetTextureScale("_MainTex", new Vector2(1, 1));
 			// The ready callback runs once and is then dropped, so a later ready cannot call it
 			// again.
 			callback(texture);

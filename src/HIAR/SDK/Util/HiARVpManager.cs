@@ -155,17 +155,17 @@ namespace HIAR.SDK.Util
         /// </summary>
         public Int32 CreateVideoPlayerID()
         {            
-            Boolean flag = true;
+            Boolean idTaken = true;
             Int32 id = -1;
             lock (syncRoot)
             {
-                while (flag)
+                while (idTaken)
                 {
-                    flag = false;
+                    idTaken = false;
                     Int32 newId = UnityEngine.Random.Range(0, Int32.MaxValue);
                     if (dsVideoPlayerList.Contains(newId))
                     {
-                        flag = true;
+                        idTaken = true;
                     }
                     id = newId;
                 }
