@@ -149,7 +149,7 @@ public class VideoTests
     [Fact]
     public void AbsolutePathComesBeforeLocalPathAndAStreamOpensTheUrl()
     {
-        Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.platform = (RuntimePlatform)13; // Linux: no video player for it
         Quad(null, v => v.LocalPath = "clip.mp4");
         Player.RunFrames(2);
         Assert.Empty(Player.Exceptions);

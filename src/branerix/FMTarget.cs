@@ -5,8 +5,7 @@ namespace branerix
     public class FMTarget : Target
     {
         /// <summary>
-        /// Must equal FMKey.DefaultMarkerId, since an unset marker relies on FMKey refusing to load
-        /// it.
+        /// An unset marker relies on FMKey refusing to load it.
         /// </summary>
         private const int DefaultMarkerId = FMKey.DefaultMarkerId;
 
